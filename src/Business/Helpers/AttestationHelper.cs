@@ -1,0 +1,5 @@
+namespace Syteto.AgentController.Business.Helpers;
+
+public class AttestationHelper
+{
+}

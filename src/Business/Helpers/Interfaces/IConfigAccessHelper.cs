@@ -1,0 +1,6 @@
+namespace Syteto.AgentController.Business.Helpers.Interfaces;
+
+public interface IConfigAccessHelper
+{
+    string? GetValue(string name);
+}

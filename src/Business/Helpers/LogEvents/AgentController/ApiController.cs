@@ -1,0 +1,6 @@
+namespace Syteto.AgentController.Business.Helpers.LogEvents.AgentController;
+
+public enum ApiController
+{
+    Failure = 2001
+}

@@ -1,0 +1,5 @@
+namespace Syteto.AgentController.Business.Managers;
+
+public class WindowsServiceManager
+{
+}

@@ -1,0 +1,7 @@
+namespace Syteto.AgentController.Business.Models;
+
+public enum AgentControllerState
+{
+    Unregistered,
+    Registered
+}

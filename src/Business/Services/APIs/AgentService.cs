@@ -1,0 +1,5 @@
+namespace Syteto.AgentController.Business.Services.APIs;
+
+public class AgentService : IAgentService
+{
+}

@@ -1,0 +1,5 @@
+namespace Syteto.AgentController.Business.Services.Clients;
+
+public class AwsClient : IAWSClient
+{
+}

@@ -1,0 +1,6 @@
+namespace Syteto.AgentController.Business.Services.Clients.Interfaces;
+
+public interface IKerberosClient
+{
+    Task<KerberosAttestationDTO> GetAttestationInfo();
+}

@@ -1,0 +1,20 @@
+namespace Syteto.AgentController.Business.Services.Storage;
+
+public class FileStorage : MemoryStorage
+{
+    private readonly IStoragePersistance _persistance;
+
+    public FileStorage(IStoragePersistance persistance) : base(persistance.Load())
+    {
+        _persistance = persistance;
+    }
+
+    public override void SetSensitiveValue(string key, string value)
+    {
+        lock (_values)
+        {
+            _values[key] = value;
+            _persistance.Save(_values);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Syteto.Common.DTO.API;
+
+public class GenericResponseDTO
+{
+    public bool Success { get; set; }
+    public string? Message { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Syteto.Common.Services;
+
+public interface ICloudDetector
+{
+}

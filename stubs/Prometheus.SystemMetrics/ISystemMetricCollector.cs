@@ -1,0 +1,7 @@
+namespace Prometheus.SystemMetrics;
+
+public interface ISystemMetricCollector
+{
+    void CreateMetrics(IMetricFactory factory);
+    void UpdateMetrics();
+}
