@@ -85,7 +85,6 @@ app.MapPost("/{tenant}/api/v1/managed-tls/certificate", (HttpRequest request, Ce
         return Results.Unauthorized();
     var csr = CertificateRequest.LoadSigningRequestPem(order.CsrPem, HashAlgorithmName.SHA256, CertificateRequestLoadOptions.UnsafeLoadCertificateExtensions);
     using var certificate = csr.Create(ca, DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(30), RandomNumberGenerator.GetBytes(16));
-    app.Logger.LogInformation("Signed a TLS certificate for {Subject}.", certificate.Subject);
     return Results.Ok(certificate.ExportCertificatePem());
 });
 
@@ -100,15 +99,13 @@ IResult StoreSecret(string ns, string name, JsonObject secret)
     secret.Remove("stringData");
     secret["metadata"]!["namespace"] = ns;
     kubernetesSecrets[$"{ns}/{name}"] = secret;
-    app.Logger.LogInformation("Kubernetes secret {Namespace}/{Name} stored with keys {Keys}.", ns, name, string.Join(", ", data.Select(p => p.Key)));
+    app.Logger.LogInformation("Kubernetes secret {Namespace}/{Name} stored.", ns, name);
     return Results.Json(secret);
 }
 var kubernetes = app.MapGroup("/api/v1/namespaces/{ns}/secrets");
 kubernetes.MapGet("/{name}", (string ns, string name) =>
     kubernetesSecrets.TryGetValue($"{ns}/{name}", out var secret) ? Results.Json(secret) : Results.NotFound());
-kubernetes.MapPost("", (string ns, JsonObject secret) =>
-    secret["metadata"]?["name"]?.GetValue<string>() is { } name && !kubernetesSecrets.ContainsKey($"{ns}/{name}")
-        ? StoreSecret(ns, name, secret) : Results.Conflict());
+kubernetes.MapPost("", (string ns, JsonObject secret) => StoreSecret(ns, secret["metadata"]!["name"]!.GetValue<string>(), secret));
 kubernetes.MapPut("/{name}", (string ns, string name, JsonObject secret) =>
     kubernetesSecrets.ContainsKey($"{ns}/{name}") ? StoreSecret(ns, name, secret) : Results.NotFound());
 

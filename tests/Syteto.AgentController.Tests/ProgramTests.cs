@@ -14,7 +14,6 @@ public class ProgramTests
     {
         Support.UseEnvironment($"SYTETO_LOG_LEVEL={setting}");
         Assert.Equal(expected, new EnvironmentLoggerFactory().Level);
-        Environment.SetEnvironmentVariable("SYTETO_LOG_LEVEL", null);
     }
 
     [Fact]
@@ -73,14 +72,8 @@ public class ProgramTests
 
         using var host = Program.CreateHostBuilder([]).Build();
         await host.StartAsync();
-        string? served = null;
-        using var client = new HttpClient(new HttpClientHandler
-        {
-            ServerCertificateCustomValidationCallback = (_, serverCertificate, _, _) => (served = serverCertificate!.Thumbprint) is not null
-        });
-        Assert.Equal(HttpStatusCode.ServiceUnavailable, (await client.GetAsync("https://localhost:5443/health")).StatusCode);
-        Assert.Equal(certificate.Thumbprint, served);
-        Assert.Equal(HttpStatusCode.ServiceUnavailable, (await client.GetAsync("http://localhost:5000/health")).StatusCode);
+        Assert.Equal(certificate.Thumbprint, (await Support.ServedCertificate("https://localhost:5443/health"))?.Thumbprint);
+        Assert.Equal(HttpStatusCode.ServiceUnavailable, (await new HttpClient().GetAsync("http://localhost:5000/health")).StatusCode);
         await host.StopAsync();
     }
 }

@@ -1,4 +1,5 @@
 global using CloudProgram = global::Program;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Negotiate;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -11,19 +12,12 @@ namespace Syteto.AgentController.Tests;
 
 public static class Support
 {
-    private static readonly string[] Settings =
-    [
-        "SYTETO_TENANT_ID", "SYTETO_DEVICE_CODE", "SELRARA_ID", "SYTETO_STACK_DOMAIN", "SYTETO_METRICS_ENABLED",
-        "SYTETO_KERBEROS_ATTESTATION_ENABLED", "SYTETO_MANAGED_TLS_HOSTNAME", "TLS_PEM_PATH", "TLS_KEY_PATH",
-        "STUB_DEVICE_CODES", "STUB_AGENT_CONTROLLER_IDS", "KUBECONFIG"
-    ];
-
     public static readonly string StoragePath = Path.Combine(AppContext.BaseDirectory, "storage.json");
 
-    // Clears every setting and the stored credentials, then sets NAME=value pairs.
     public static void UseEnvironment(params string[] settings)
     {
-        foreach (var name in Settings)
+        foreach (var name in Environment.GetEnvironmentVariables().Keys.Cast<string>()
+            .Where(name => name.StartsWith("SYTETO_") || name.StartsWith("TLS_") || name.StartsWith("STUB_") || name is "SELRARA_ID" or "KUBECONFIG"))
         {
             Environment.SetEnvironmentVariable(name, null);
         }
@@ -52,18 +46,42 @@ public static class Support
             }
         }));
 
+    // A client of an Agent Proxy, once the controller has registered.
+    public static async Task<HttpClient> RegisteredProxy(WebApplicationFactory<Startup> controller)
+    {
+        var client = controller.CreateClient();
+        client.DefaultRequestHeaders.Add("X-Syteto-AgentProxy", "proxy-1");
+        await Eventually(async () => (await client.GetAsync("/health")).IsSuccessStatusCode);
+        return client;
+    }
+
     public static void RouteToCloud(IServiceCollection services, WebApplicationFactory<CloudProgram> cloud) =>
         services.ConfigureHttpClientDefaults(client => client.ConfigurePrimaryHttpMessageHandler(() => cloud.Server.CreateHandler()));
 
     public static bool CloudLogged(WebApplicationFactory<CloudProgram> cloud, string start) =>
         cloud.Services.GetFakeLogCollector().GetSnapshot().Any(record => record.Message.StartsWith(start));
 
+    public static async Task<X509Certificate2?> ServedCertificate(string url)
+    {
+        X509Certificate2? served = null;
+        using var client = new HttpClient(new HttpClientHandler
+        {
+            ServerCertificateCustomValidationCallback = (_, certificate, _, _) => (served = new X509Certificate2(certificate!)) is not null
+        });
+        await client.GetAsync(url).ContinueWith(_ => { });
+        return served;
+    }
+
     public static async Task Eventually(Func<Task<bool>> condition)
     {
-        for (var i = 0; i < 100 && !await condition(); i++)
+        for (var i = 0; i < 100; i++)
         {
+            if (await condition())
+            {
+                return;
+            }
             await Task.Delay(100);
         }
-        Assert.True(await condition());
+        Assert.Fail("The condition did not hold within 10 seconds.");
     }
 }

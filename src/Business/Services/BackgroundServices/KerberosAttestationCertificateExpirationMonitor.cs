@@ -48,11 +48,10 @@ public class KerberosAttestationCertificateExpirationMonitor : BackgroundService
         }
         catch (Exception e)
         {
-            _logger.LogWarning(e, "Failed to fetch the Kerberos attested document.");
+            _logger.LogWarning(e, "Failed to fetch the Kerberos attested document; an expired one is cleared.");
             if (attestationInfo is not null && attestationInfo.CertificateExpiration.ToUniversalTime() <= DateTime.UtcNow)
             {
                 _stateService.SetKerberosAttestationInfo(null);
-                _logger.LogWarning("The Kerberos attested document has expired and was cleared.");
             }
         }
     }

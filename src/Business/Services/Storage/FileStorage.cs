@@ -11,10 +11,7 @@ public class FileStorage : MemoryStorage
 
     public override void SetSensitiveValue(string key, string value)
     {
-        lock (_values)
-        {
-            _values[key] = value;
-            _persistance.Save(_values);
-        }
+        base.SetSensitiveValue(key, value);
+        _persistance.Save(_values);
     }
 }

@@ -13,19 +13,10 @@ public class MemoryStorage : IValueStorage
         _values = values;
     }
 
-    public string GetSensitiveValue(string key)
-    {
-        lock (_values)
-        {
-            return _values.GetValueOrDefault(key, string.Empty);
-        }
-    }
+    public string GetSensitiveValue(string key) => _values.GetValueOrDefault(key, string.Empty);
 
     public virtual void SetSensitiveValue(string key, string value)
     {
-        lock (_values)
-        {
-            _values[key] = value;
-        }
+        _values[key] = value;
     }
 }

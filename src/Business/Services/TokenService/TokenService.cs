@@ -4,7 +4,6 @@ public class TokenService : ITokenService
 {
     private readonly ITokenRequestService _tokenRequestService;
     private readonly IValueStorage _storage;
-    private readonly SemaphoreSlim _lock = new(1, 1);
     private AgentTokenDTO? _token;
 
     public TokenService(ITokenRequestService tokenRequestService, IValueStorage storage)
@@ -17,19 +16,11 @@ public class TokenService : ITokenService
 
     public async Task<AgentTokenDTO> GetToken()
     {
-        await _lock.WaitAsync();
-        try
+        if (_token is null || _token.ExpiresAt.ToUniversalTime() <= DateTime.UtcNow.AddMinutes(1))
         {
-            if (_token is null || _token.ExpiresAt.ToUniversalTime() <= DateTime.UtcNow.AddMinutes(1))
-            {
-                _token = await _tokenRequestService.RequestToken(
-                    _storage.GetSensitiveValue("agent_controller_id"), _storage.GetSensitiveValue("agent_controller_secret"));
-            }
-            return _token;
+            _token = await _tokenRequestService.RequestToken(
+                _storage.GetSensitiveValue("agent_controller_id"), _storage.GetSensitiveValue("agent_controller_secret"));
         }
-        finally
-        {
-            _lock.Release();
-        }
+        return _token;
     }
 }
