@@ -1,3 +1,4 @@
+// Part of the stand-in for prometheus-net.SystemMetrics (README.md).
 namespace Prometheus.SystemMetrics;
 
 public interface ISystemMetricCollector

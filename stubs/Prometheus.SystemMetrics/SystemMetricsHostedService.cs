@@ -1,3 +1,4 @@
+// Part of the stand-in for prometheus-net.SystemMetrics (README.md).
 using Microsoft.Extensions.Hosting;
 namespace Prometheus.SystemMetrics;
 

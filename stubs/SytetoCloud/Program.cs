@@ -97,7 +97,6 @@ IResult StoreSecret(string ns, string name, JsonObject secret)
     foreach (var (key, value) in secret["stringData"]?.AsObject() ?? [])
         data[key] = Convert.ToBase64String(Encoding.UTF8.GetBytes(value!.GetValue<string>()));
     secret.Remove("stringData");
-    secret["metadata"]!["namespace"] = ns;
     kubernetesSecrets[$"{ns}/{name}"] = secret;
     app.Logger.LogInformation("Kubernetes secret {Namespace}/{Name} stored.", ns, name);
     return Results.Json(secret);

@@ -1,3 +1,4 @@
+// Part of the stand-in for prometheus-net.SystemMetrics (README.md).
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 namespace Prometheus.SystemMetrics.Collectors;
