@@ -20,9 +20,10 @@ public class InstanceRegistrationService : IInstanceRegistrationService
 
     public async Task<bool> EnsureRegistered()
     {
-        if (_storage.GetSensitiveValue("agent_controller_id") != string.Empty && _storage.GetSensitiveValue("agent_controller_secret") != string.Empty)
+        var storedId = _storage.GetSensitiveValue("agent_controller_id");
+        if (storedId != string.Empty && _storage.GetSensitiveValue("agent_controller_secret") != string.Empty)
         {
-            _logger.LogInformation("Agent Controller {AgentControllerId} is registered from storage.", _storage.GetSensitiveValue("agent_controller_id"));
+            _logger.LogInformation("Agent Controller {AgentControllerId} is registered from storage.", storedId);
         }
         else
         {
