@@ -58,7 +58,7 @@ namespace Syteto.AgentController
 {
     public class Startup
     {
-        public static readonly Gauge MetricGaugeTokenExpiration = Metrics.CreateGauge(
+        public static readonly Gauge MetricGaugeVersion = Metrics.CreateGauge(
             "version", "Agent Controller version.",
             new GaugeConfiguration
             {
@@ -85,7 +85,7 @@ namespace Syteto.AgentController
         public void ConfigureServices(IServiceCollection services)
         {
             services.AddSingleton<IConfigAccessHelper, ConfigAccessHelper>();
-            MetricGaugeTokenExpiration.WithLabels(HealthReporter.Version).Set(1);
+            MetricGaugeVersion.WithLabels(HealthReporter.Version).Set(1);
 
             services.AddControllers()
                 .AddJsonOptions(opt => 
