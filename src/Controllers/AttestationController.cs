@@ -29,7 +29,7 @@ namespace Syteto.AgentController.Controllers
             KerberosAttestationDTO? attestationInfo = _stateService.GetKerberosAttestationInfo();
             if (attestationInfo == null)
             {
-                return StatusCode(503, new GenericResponseDTO()
+                return StatusCode(StatusCodes.Status503ServiceUnavailable, new GenericResponseDTO()
                 {
                     Success = false,
                     Message = "Agent Controller is not ready to attest yet."
