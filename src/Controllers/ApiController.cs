@@ -20,7 +20,7 @@ namespace Syteto.AgentController.Controllers
 
         private static readonly Action<ILogger, string, string, Exception> LogError = LoggerMessage.Define<string, string>(
             LogLevel.Error, EventIdGenerator.Generate(ApiControllerLogEvents.Failure),
-            $"Failed to invoke {{Endpoint}}; {{Message}}"
+            "Failed to invoke {Endpoint}; {Message}"
         );
 
         private IStateService               _stateService;
